@@ -13,6 +13,81 @@ namespace VerticalTreeBrowser3
     internal sealed partial class BrowserForm : Form
     {
         /// <summary>
+        /// How the flowing comments are coloured: all white, or each one of the ten colours of
+        /// randomCommentColor in the command script.
+        /// </summary>
+        internal enum YouTubeCommentColorMode
+        {
+            White,
+            Random10
+        }
+
+        internal readonly WebView2 webView = new WebView2();
+        internal readonly TextBox addressBox = new TextBox();
+        private readonly string startAddress;
+        private int youtubeCommentMaxPerSecond = 6;
+        private int youtubeCommentFontSize = 26;
+        private YouTubeCommentColorMode youtubeCommentColorMode = YouTubeCommentColorMode.White;
+        private int youtubeCommentSpeed = 100;
+        private int youtubeCommentAreaTopPercent = 0;
+        private int youtubeCommentAreaBottomPercent = 100;
+
+        internal BrowserForm(string startAddress)
+        {
+            this.startAddress = startAddress;
+            Text = "VerticalTreeBrowser";
+            ClientSize = new System.Drawing.Size(1100, 820);
+            webView.Dock = DockStyle.Fill;
+            addressBox.Dock = DockStyle.Top;
+            addressBox.KeyDown += AddressBox_KeyDown;
+            Controls.Add(webView);
+            Controls.Add(addressBox);
+            Controls.Add(CreatePlayerPanel());
+            Load += BrowserForm_Load;
+        }
+
+        private async void BrowserForm_Load(object sender, EventArgs e)
+        {
+            await webView.EnsureCoreWebView2Async();
+            webView.CoreWebView2.Navigate(startAddress);
+            statusTimer.Start();
+        }
+
+        private void AddressBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode != Keys.Enter || webView.CoreWebView2 == null)
+            {
+                return;
+            }
+            e.SuppressKeyPress = true;
+            webView.CoreWebView2.Navigate(addressBox.Text);
+        }
+
+        internal static int ClampYouTubeCommentMaxPerSecond(int value)
+        {
+            return Math.Max(1, Math.Min(40, value));
+        }
+
+        internal static int ClampYouTubeCommentFontSize(int value)
+        {
+            return Math.Max(6, Math.Min(80, value));
+        }
+
+        internal static int ClampYouTubeCommentAreaPercent(int value)
+        {
+            return Math.Max(0, Math.Min(100, value));
+        }
+
+        /// <summary>
+        /// Seconds a comment takes to cross the player at a speed in percent: 100 % gives the
+        /// script's default of 8 seconds, a higher speed flows faster, held within 3..20 seconds.
+        /// </summary>
+        internal static double GetYouTubeCommentAnimationSeconds(int speed)
+        {
+            return Math.Max(3, Math.Min(20, 8.0 * 100 / speed));
+        }
+
+        /// <summary>
         /// Builds the complete script that is run in the page for one player command. Every call
         /// produces a fresh copy with the current comment settings baked into vttbCommentSettings.
         /// Numbers are formatted with InvariantCulture so decimals are written with a dot, which

@@ -10,11 +10,19 @@ using System.Security.Cryptography;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
+using static VerticalTreeBrowser3.BrowserForm;
 
 namespace VerticalTreeBrowser2
 {
     internal sealed partial class BrowserForm : Form
     {
+        private int youtubeCommentMaxPerSecond = 6;
+        private int youtubeCommentFontSize = 26;
+        private YouTubeCommentColorMode youtubeCommentColorMode = YouTubeCommentColorMode.White;
+        private int youtubeCommentSpeed = 100;
+        private int youtubeCommentAreaTopPercent = 0;
+        private int youtubeCommentAreaBottomPercent = 100;
+
         private string BuildYouTubeCommandScript(string command)
         {
             return
