@@ -1,9 +1,164 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 namespace VerticalTreeBrowser3 {
     internal sealed partial class BrowserForm : Form {
+        internal readonly Timer statusTimer = new Timer { Interval = 1000 };
+        internal readonly Button playButton = new Button { Text = "Play" };
+        internal readonly Button backButton = new Button { Text = "-10 s" };
+        internal readonly Button forwardButton = new Button { Text = "+10 s" };
+        internal readonly TrackBar seekBar = new TrackBar { Maximum = 1000, TickStyle = TickStyle.None, Width = 300 };
+        internal readonly Label timeLabel = new Label { AutoSize = true };
+        internal readonly Button muteButton = new Button { Text = "Mute" };
+        internal readonly TrackBar volumeBar = new TrackBar { Maximum = 100, TickStyle = TickStyle.None, Width = 120 };
+        internal readonly ComboBox speedBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 60 };
+        internal readonly ComboBox qualityBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90 };
+        internal readonly Button captionsButton = new Button { Text = "Captions" };
+        internal readonly Button theaterButton = new Button { Text = "Theater" };
+        internal readonly Button fullscreenButton = new Button { Text = "Fullscreen" };
+        internal readonly Button japaneseButton = new Button { Text = "Japanese subtitles", AutoSize = true };
+        internal readonly Label resultLabel = new Label { AutoSize = true };
+        internal readonly CheckBox commentsBox = new CheckBox { Text = "Comments", AutoSize = true };
+        internal readonly NumericUpDown commentMaxBox = new NumericUpDown { Minimum = 1, Maximum = 40, Width = 50 };
+        internal readonly NumericUpDown commentFontBox = new NumericUpDown { Minimum = 6, Maximum = 80, Width = 50 };
+        internal readonly ComboBox commentColorBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90 };
+        internal readonly NumericUpDown commentSpeedBox = new NumericUpDown { Minimum = 40, Maximum = 260, Increment = 10, Width = 55 };
+        internal readonly NumericUpDown commentTopBox = new NumericUpDown { Maximum = 100, Width = 50 };
+        internal readonly NumericUpDown commentBottomBox = new NumericUpDown { Maximum = 100, Width = 50 };
+        internal readonly PictureBox channelIcon = new PictureBox { Width = 24, Height = 24, SizeMode = PictureBoxSizeMode.Zoom };
+        internal readonly Label channelLabel = new Label { AutoSize = true };
+        internal readonly Label subscriberLabel = new Label { AutoSize = true };
+        internal readonly Label titleLabel = new Label { AutoSize = true };
+        internal readonly Label viewerLabel = new Label { AutoSize = true };
+        internal readonly Label publishedLabel = new Label { AutoSize = true };
+        private bool statusRunning;
+
+        /// <summary>
+        /// Builds the player panel under the page: each control runs one command of the command
+        /// script, the comment settings set their fields and refresh the overlay, and the status
+        /// timer shows what the status script reads.
+        /// </summary>
+        private Control CreatePlayerPanel() {
+            speedBox.Items.AddRange(new object[] { "0.25", "0.5", "0.75", "1", "1.25", "1.5", "1.75", "2" });
+            commentColorBox.Items.AddRange(new object[] { YouTubeCommentColorMode.White, YouTubeCommentColorMode.Random10 });
+            commentMaxBox.Value = youtubeCommentMaxPerSecond;
+            commentFontBox.Value = youtubeCommentFontSize;
+            commentColorBox.SelectedItem = youtubeCommentColorMode;
+            commentSpeedBox.Value = youtubeCommentSpeed;
+            commentTopBox.Value = youtubeCommentAreaTopPercent;
+            commentBottomBox.Value = youtubeCommentAreaBottomPercent;
+            playButton.Click += (s, e) => RunPlayerCommand("return togglePlay();");
+            backButton.Click += (s, e) => RunPlayerCommand("return seekBy(-10);");
+            forwardButton.Click += (s, e) => RunPlayerCommand("return seekBy(10);");
+            seekBar.Scroll += (s, e) => RunPlayerCommand("return setSeek(" + seekBar.Value + ");");
+            muteButton.Click += (s, e) => RunPlayerCommand("return toggleMute();");
+            volumeBar.Scroll += (s, e) => RunPlayerCommand("return setVolume(" + volumeBar.Value + ");");
+            speedBox.SelectionChangeCommitted += (s, e) => RunPlayerCommand("return setSpeed(" + speedBox.SelectedItem + ");");
+            qualityBox.SelectionChangeCommitted += (s, e) => RunPlayerCommand("return setQuality(" + new JavaScriptSerializer().Serialize(qualityBox.SelectedItem) + ");");
+            captionsButton.Click += (s, e) => RunPlayerCommand("return toggleCaptions();");
+            theaterButton.Click += (s, e) => RunPlayerCommand("return toggleTheater();");
+            fullscreenButton.Click += (s, e) => RunPlayerCommand("return toggleFullscreen();");
+            japaneseButton.Click += (s, e) => RunPlayerCommand("return enableJapaneseTranslation();");
+            commentsBox.CheckedChanged += (s, e) => RunPlayerCommand("return setCommentOverlay(" + (commentsBox.Checked ? "true" : "false") + ");");
+            commentMaxBox.ValueChanged += CommentSettings_Changed;
+            commentFontBox.ValueChanged += CommentSettings_Changed;
+            commentColorBox.SelectionChangeCommitted += CommentSettings_Changed;
+            commentSpeedBox.ValueChanged += CommentSettings_Changed;
+            commentTopBox.ValueChanged += CommentSettings_Changed;
+            commentBottomBox.ValueChanged += CommentSettings_Changed;
+            statusTimer.Tick += StatusTimer_Tick;
+            FormClosed += (s, e) => statusTimer.Dispose();
+            var panel = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 130 };
+            panel.Controls.AddRange(new Control[] {
+                playButton, backButton, forwardButton, seekBar, timeLabel, muteButton, volumeBar,
+                Caption("Speed"), speedBox, Caption("Quality"), qualityBox, captionsButton, theaterButton, fullscreenButton, japaneseButton,
+                commentsBox, Caption("Max/s"), commentMaxBox, Caption("Font"), commentFontBox, Caption("Colour"), commentColorBox,
+                Caption("Speed %"), commentSpeedBox, Caption("Top %"), commentTopBox, Caption("Bottom %"), commentBottomBox, resultLabel,
+                channelIcon, channelLabel, subscriberLabel, titleLabel, viewerLabel, publishedLabel });
+            panel.SetFlowBreak(japaneseButton, true);
+            panel.SetFlowBreak(resultLabel, true);
+            return panel;
+        }
+
+        private static Label Caption(string text) {
+            return new Label { Text = text, AutoSize = true };
+        }
+
+        private void CommentSettings_Changed(object sender, EventArgs e) {
+            youtubeCommentMaxPerSecond = (int)commentMaxBox.Value;
+            youtubeCommentFontSize = (int)commentFontBox.Value;
+            youtubeCommentColorMode = (YouTubeCommentColorMode)commentColorBox.SelectedItem;
+            youtubeCommentSpeed = (int)commentSpeedBox.Value;
+            youtubeCommentAreaTopPercent = (int)commentTopBox.Value;
+            youtubeCommentAreaBottomPercent = (int)commentBottomBox.Value;
+            RunPlayerCommand("return refreshCommentOverlaySettings();");
+        }
+
+        /// <summary>Runs one command in the page and shows its result unless it is 'ok'.</summary>
+        private async void RunPlayerCommand(string command) {
+            var result = await RunPageScriptAsync(BuildYouTubeCommandScript(command));
+            if (result != null) resultLabel.Text = result == "ok" ? string.Empty : result;
+        }
+
+        /// <summary>Runs a script that returns a string and decodes the JSON string that comes back.</summary>
+        private async Task<string> RunPageScriptAsync(string script) {
+            if (webView.CoreWebView2 == null) return null;
+            var json = await webView.ExecuteScriptAsync(script);
+            return IsDisposed ? null : new JavaScriptSerializer().Deserialize<string>(json);
+        }
+
+        private async void StatusTimer_Tick(object sender, EventArgs e) {
+            if (statusRunning) return;
+            statusRunning = true;
+            try {
+                var text = await RunPageScriptAsync(BuildYouTubeStatusScript());
+                if (text != null) ShowPlayerStatus(new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(text));
+            } finally {
+                statusRunning = false;
+            }
+        }
+
+        private void ShowPlayerStatus(Dictionary<string, object> status) {
+            var current = Convert.ToDouble(status["current"], CultureInfo.InvariantCulture);
+            var duration = Convert.ToDouble(status["duration"], CultureInfo.InvariantCulture);
+            var url = (string)status["url"];
+            if (!addressBox.Focused && addressBox.Text != url) addressBox.Text = url;
+            titleLabel.Text = (string)status["title"];
+            timeLabel.Text = (bool)status["found"] ? FormatPlayerTime(current) + " / " + FormatPlayerTime(duration) : "no video";
+            seekBar.Value = duration > 0 ? (int)Math.Max(0, Math.Min(1000, current / duration * 1000)) : 0;
+            playButton.Text = (bool)status["paused"] ? "Play" : "Pause";
+            volumeBar.Value = Math.Max(0, Math.Min(100, Convert.ToInt32(status["volume"], CultureInfo.InvariantCulture)));
+            muteButton.Text = (bool)status["muted"] ? "Unmute" : "Mute";
+            speedBox.SelectedIndex = speedBox.Items.IndexOf(Convert.ToDouble(status["rate"], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture));
+            var qualities = ((IEnumerable)status["qualities"]).Cast<object>().ToArray();
+            if (!qualities.SequenceEqual(qualityBox.Items.Cast<object>())) {
+                qualityBox.Items.Clear();
+                qualityBox.Items.AddRange(qualities);
+            }
+            object quality;
+            qualityBox.SelectedIndex = status.TryGetValue("quality", out quality) ? qualityBox.Items.IndexOf(quality) : -1;
+            viewerLabel.Text = (string)status["viewerText"];
+            publishedLabel.Text = (string)status["publishedText"];
+            channelLabel.Text = (string)status["channelName"];
+            subscriberLabel.Text = (string)status["subscriberText"];
+            var icon = (string)status["channelIconUrl"];
+            if (channelIcon.ImageLocation != icon) channelIcon.ImageLocation = icon;
+        }
+
+        private static string FormatPlayerTime(double seconds) {
+            var time = TimeSpan.FromSeconds(Math.Max(0, Math.Floor(seconds)));
+            return time.TotalHours >= 1
+                ? string.Format("{0}:{1:00}:{2:00}", (int)time.TotalHours, time.Minutes, time.Seconds)
+                : string.Format("{0}:{1:00}", time.Minutes, time.Seconds);
+        }
+
         /// <summary>
         /// Builds the page-side status script. It returns a fresh string on each call and has no
         /// dependence on form state, so it can be run on any tab. When the script runs through
