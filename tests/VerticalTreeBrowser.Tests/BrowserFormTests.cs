@@ -9,6 +9,7 @@ using static VerticalTreeBrowser.Tests.FormHost;
 namespace VerticalTreeBrowser.Tests
 {
     /// <summary>The jobs of ../shared/JOBS.md, each through the program's BrowserForm on the stand-in pages.</summary>
+    [Collection("BrowserForm")]
     public class BrowserFormTests
     {
         [Fact]

@@ -13,6 +13,19 @@ using Xunit.Sdk;
 
 namespace VerticalTreeBrowser.Tests
 {
+    /// <summary>The tests that run forms; when they are done the UI thread ends, so that the test process can exit.</summary>
+    [CollectionDefinition("BrowserForm")]
+    public class BrowserFormCollection : ICollectionFixture<BrowserFormCollection.UiThreadEnd>
+    {
+        public sealed class UiThreadEnd : IDisposable
+        {
+            public void Dispose()
+            {
+                FormHost.EndUiThread();
+            }
+        }
+    }
+
     /// <summary>Runs the program's BrowserForm as the program does and drives it as a user would.</summary>
     internal static class FormHost
     {
@@ -28,6 +41,7 @@ namespace VerticalTreeBrowser.Tests
         /// One STA thread runs Application.Run for every test's form: Mono's WinForms binds its
         /// synchronization context to the first UI thread, so a second one would never resume an await.
         /// </summary>
+        private static Thread uiThreadLoop;
         private static readonly Control UiThread = StartUiThread();
 
         private static Control StartUiThread()
@@ -45,7 +59,14 @@ namespace VerticalTreeBrowser.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.Wait();
+            uiThreadLoop = thread;
             return starter;
+        }
+
+        internal static void EndUiThread()
+        {
+            UiThread.BeginInvoke(new Action(Application.ExitThread));
+            Assert.True(uiThreadLoop.Join(TimeSpan.FromSeconds(30)), "the UI thread did not end");
         }
 
         /// <summary>Shows the program's form on the UI thread, drives it from its Shown event, then closes it.</summary>

@@ -7,6 +7,7 @@ using Part3Form = VerticalTreeBrowser3.BrowserForm;
 namespace VerticalTreeBrowser.Tests
 {
     /// <summary>The rules the comment settings rest on, and part 2's copy of the script builders.</summary>
+    [Collection("BrowserForm")]
     public class ScriptRulesTests
     {
         [Fact]
