@@ -47,18 +47,32 @@ namespace VerticalTreeBrowser.Tests
         private static Control StartUiThread()
         {
             Control starter = null;
+            Exception failure = null;
             var ready = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
-                starter = new Control();
-                starter.CreateControl();
+                try
+                {
+                    starter = new Control();
+                    starter.CreateControl();
+                }
+                catch (Exception error)
+                {
+                    failure = error;
+                }
                 ready.Set();
-                Application.Run();
+                if (failure == null)
+                {
+                    Application.Run();
+                }
             });
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            ready.Wait();
+            if (!ready.Wait(TimeSpan.FromMinutes(1)) || failure != null)
+            {
+                throw new InvalidOperationException("the UI thread did not start", failure);
+            }
             uiThreadLoop = thread;
             return starter;
         }
