@@ -185,7 +185,7 @@ namespace VerticalTreeBrowser3 {
   }
   var video = getVideo();
   function finite(value, fallback) {
-    var number = Number(value);
+    var number = value === null ? NaN : Number(value);
     return isFinite(number) ? number : fallback;
   }
   function call(method) {

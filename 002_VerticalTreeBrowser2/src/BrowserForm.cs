@@ -32,7 +32,7 @@ namespace VerticalTreeBrowser2 {
                 "  }\n" +
                 "  var video = getVideo();\n" +
                 "  function finite(value, fallback) {\n" +
-                "    var number = Number(value);\n" +
+                "    var number = value === null ? NaN : Number(value);\n" +
                 "    return isFinite(number) ? number : fallback;\n" +
                 "  }\n" +
                 "  function call(method) {\n" +

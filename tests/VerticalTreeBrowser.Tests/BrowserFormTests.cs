@@ -58,6 +58,12 @@ namespace VerticalTreeBrowser.Tests
                 Assert.Equal("1.23K subscribers", form.subscriberLabel.Text);
                 Assert.EndsWith("/stubs/youtube/avatar.png", form.channelIcon.ImageLocation);
             });
+            Drive(LocalPage("Video, no player", "<video></video><script>var v = document.querySelector('video'); v.volume = 0.5; v.playbackRate = 1.5;</script>"), async form =>
+            {
+                await Until(() => form.timeLabel.Text == "0:00 / 0:00", "the video in the panel");
+                Assert.Equal(50, form.volumeBar.Value);
+                Assert.Equal("1.5", form.speedBox.SelectedItem);
+            });
         }
 
         [Fact]
