@@ -648,6 +648,7 @@ namespace VerticalTreeBrowser3
     state.fetchingNormal = true;
     state.normalFetchStats = { normal: 0, replay: 0, requests: 0, tokens: 0, source: '' };
     (async function(){
+      var videoKey = state.videoKey;
       try {
         var apiKey = '';
         var context = null;
@@ -675,7 +676,7 @@ namespace VerticalTreeBrowser3
         addContinuationTokens(queue, seenTokens, collectContinuationTokens(window.ytInitialData));
         state.normalFetchStats.tokens = queue.length;
         var loops = 0;
-        while (queue.length && state.enabled && loops < 80 && (!state.normalPool || state.normalPool.length < 1000)) {
+        while (queue.length && state.enabled && state.videoKey === videoKey && loops < 80 && (!state.normalPool || state.normalPool.length < 1000)) {
           loops++;
           var token = queue.shift();
           var response = await fetch('/youtubei/v1/next?prettyPrint=false&key=' + encodeURIComponent(apiKey), {
@@ -686,6 +687,7 @@ namespace VerticalTreeBrowser3
           state.normalFetchStats.requests++;
           if (!response || !response.ok) continue;
           var data = await response.json();
+          if (state.videoKey !== videoKey) break;
           var items = [];
           var seen = {};
           collectCommentItemsFromObject(data, items, seen, 1000);
@@ -710,7 +712,7 @@ namespace VerticalTreeBrowser3
         }
       } catch (_) {
       } finally {
-        state.fetchingNormal = false;
+        if (state.videoKey === videoKey) state.fetchingNormal = false;
       }
     })();
   }

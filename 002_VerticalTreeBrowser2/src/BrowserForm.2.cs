@@ -570,6 +570,7 @@ namespace VerticalTreeBrowser2
     state.fetchingNormal = true;
     state.normalFetchStats = { normal: 0, replay: 0, requests: 0, tokens: 0, source: '' };
     (async function(){
+      var videoKey = state.videoKey;
       try {
         var apiKey = '';
         var context = null;
@@ -597,7 +598,7 @@ namespace VerticalTreeBrowser2
         addContinuationTokens(queue, seenTokens, collectContinuationTokens(window.ytInitialData));
         state.normalFetchStats.tokens = queue.length;
         var loops = 0;
-        while (queue.length && state.enabled && loops < 80 && (!state.normalPool || state.normalPool.length < 1000)) {
+        while (queue.length && state.enabled && state.videoKey === videoKey && loops < 80 && (!state.normalPool || state.normalPool.length < 1000)) {
           loops++;
           var token = queue.shift();
           var response = await fetch('/youtubei/v1/next?prettyPrint=false&key=' + encodeURIComponent(apiKey), {
@@ -608,6 +609,7 @@ namespace VerticalTreeBrowser2
           state.normalFetchStats.requests++;
           if (!response || !response.ok) continue;
           var data = await response.json();
+          if (state.videoKey !== videoKey) break;
           var items = [];
           var seen = {};
           collectCommentItemsFromObject(data, items, seen, 1000);
@@ -632,7 +634,7 @@ namespace VerticalTreeBrowser2
         }
       } catch (_) {
       } finally {
-        state.fetchingNormal = false;
+        if (state.videoKey === videoKey) state.fetchingNormal = false;
       }
     })();
   }

@@ -184,6 +184,18 @@ namespace VerticalTreeBrowser.Tests
                 await PageIs(form, "getComputedStyle(document.getElementById('__vttbCommentFlowOverlay')).display", "\"none\"");
                 Assert.Equal("comment-flow-off", form.resultLabel.Text);
             });
+            // A watch page whose comments come only from the page's own fetch, which answers 3 s later for the video it was asked on.
+            Drive(LocalPage("Fetched comments", "<script>ytInitialPlayerResponse = { videoDetails: { videoId: 'first' } };"
+                + " ytcfg = { get: function(name) { return name === 'INNERTUBE_API_KEY' ? 'key' : {}; } }; ytInitialData = { continuationCommand: { token: 'next' } };"
+                + " fetch = function() { var id = ytInitialPlayerResponse.videoDetails.videoId; return new Promise(function(resolve) { setTimeout(function() {"
+                + " resolve({ ok: true, json: function() { return { commentRenderer: { authorText: '@x', contentText: 'On ' + id } }; } }); }, 3000); }); };</script>"), async form =>
+            {
+                await Until(() => form.titleLabel.Text == "Fetched comments", "the page in the panel");
+                form.commentsBox.Checked = true;
+                await Until(() => form.resultLabel.Text == "comment-flow-on", "the overlay on");
+                await Page(form, "ytInitialPlayerResponse.videoDetails.videoId = 'second'");
+                await PageIs(form, "window.__vttbCommentFlow.normalPool.map(function(i){ return i.text; })", "[\"On second\"]");
+            });
         }
 
         [Fact]
