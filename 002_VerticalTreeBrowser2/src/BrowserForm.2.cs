@@ -652,7 +652,7 @@ namespace VerticalTreeBrowser2
       style.textContent = '@keyframes vttbCommentFlowMove{from{transform:translateX(0)}to{transform:translateX(calc(-100vw - 100%))}}#__vttbCommentFlowOverlay{position:absolute;inset:0;z-index:2147483645;pointer-events:none;overflow:hidden}.__vttbCommentFlowItem{position:absolute;left:100%;white-space:nowrap;color:#fff;font:700 26px/1.2 sans-serif;text-shadow:2px 2px 3px #000,-1px -1px 2px #000;animation:vttbCommentFlowMove 8s linear forwards;will-change:transform}';
       (document.head || document.documentElement).appendChild(style);
     }
-    if (!overlay) {
+    if (!overlay || overlay.parentElement !== host) {
       overlay = document.createElement('div');
       overlay.id = '__vttbCommentFlowOverlay';
       host.appendChild(overlay);
