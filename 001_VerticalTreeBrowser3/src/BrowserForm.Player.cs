@@ -402,6 +402,8 @@ namespace VerticalTreeBrowser3 {
     if (liveVideo) {
       var rollingLiveText = readVisibleRollingLiveText();
       if (rollingLiveText) return rollingLiveText;
+      var directLiveTextForLive = firstDirectLiveText();
+      if (directLiveTextForLive) return directLiveTextForLive;
       return '';
     }
     var currentVisibleViewText = firstCurrentVisibleViewText();

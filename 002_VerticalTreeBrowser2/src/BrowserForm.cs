@@ -249,6 +249,8 @@ namespace VerticalTreeBrowser2 {
                 "    if (liveVideo) {\n" +
                 "      var rollingLiveText = readVisibleRollingLiveText();\n" +
                 "      if (rollingLiveText) return rollingLiveText;\n" +
+                "      var directLiveTextForLive = firstDirectLiveText();\n" +
+                "      if (directLiveTextForLive) return directLiveTextForLive;\n" +
                 "      return '';\n" +
                 "    }\n" +
                 "    var currentVisibleViewText = firstCurrentVisibleViewText();\n" +
