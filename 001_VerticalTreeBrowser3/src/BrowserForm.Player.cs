@@ -453,10 +453,10 @@ namespace VerticalTreeBrowser3 {
       if (seen.indexOf(root) >= 0) return '';
       seen.push(root);
       var ownText = textOf(root);
-      if (/[0-9０-９,.，]+\s*回視聴|views/i.test(ownText)) return ownText;
+      if (viewPattern.test(ownText)) return ownText;
       if (root.viewCount) {
         var viewText = textOf(root.viewCount);
-        if (/[0-9０-９,.，]+\s*回視聴|views/i.test(viewText)) return viewText;
+        if (viewPattern.test(viewText)) return viewText;
         var formatted = formatViewCount(viewText);
         if (formatted) return formatted;
       }

@@ -300,10 +300,10 @@ namespace VerticalTreeBrowser2 {
                 "      if (seen.indexOf(root) >= 0) return '';\n" +
                 "      seen.push(root);\n" +
                 "      var ownText = textOf(root);\n" +
-                "      if (/[0-9０-９,.，]+\\s*回視聴|views/i.test(ownText)) return ownText;\n" +
+                "      if (viewPattern.test(ownText)) return ownText;\n" +
                 "      if (root.viewCount) {\n" +
                 "        var viewText = textOf(root.viewCount);\n" +
-                "        if (/[0-9０-９,.，]+\\s*回視聴|views/i.test(viewText)) return viewText;\n" +
+                "        if (viewPattern.test(viewText)) return viewText;\n" +
                 "        var formatted = formatViewCount(viewText);\n" +
                 "        if (formatted) return formatted;\n" +
                 "      }\n" +
