@@ -1,15 +1,5 @@
-using System;
-using System.CodeDom.Compiler;
-using System.Drawing.Drawing2D;
 using System.Globalization;
-using System.IO.Compression;
-using System.IO.Pipes;
-using System.Linq;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
-using Microsoft.Web.WebView2.Core;
 using static VerticalTreeBrowser3.BrowserForm;
 
 namespace VerticalTreeBrowser2

@@ -1,13 +1,4 @@
-using System;
-using System.Collections.Concurrent;
-using System.IO.Compression;
-using System.Net.Http;
-using System.Runtime.InteropServices;
-using System.Web;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.WinForms;
 
 namespace VerticalTreeBrowser2 {
     sealed partial class BrowserForm : Form {

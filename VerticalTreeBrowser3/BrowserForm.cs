@@ -1,11 +1,6 @@
-using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using System;
-using System.Drawing.Drawing2D;
 using System.Globalization;
-using System.Linq;
-using System.Runtime.InteropServices;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 namespace VerticalTreeBrowser3
