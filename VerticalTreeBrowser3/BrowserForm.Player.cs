@@ -131,9 +131,9 @@ namespace VerticalTreeBrowser3 {
             if (!addressBox.Focused && addressBox.Text != url) addressBox.Text = url;
             titleLabel.Text = (string)status["title"];
             timeLabel.Text = (bool)status["found"] ? FormatPlayerTime(current) + " / " + FormatPlayerTime(duration) : "no video";
-            seekBar.Value = duration > 0 ? (int)Math.Max(0, Math.Min(1000, current / duration * 1000)) : 0;
+            seekBar.Value = duration > 0 ? (int)Math.Max(0, Math.Min(seekBar.Maximum, current / duration * seekBar.Maximum)) : 0;
             playButton.Text = (bool)status["paused"] ? "Play" : "Pause";
-            volumeBar.Value = Math.Max(0, Math.Min(100, Convert.ToInt32(status["volume"], CultureInfo.InvariantCulture)));
+            volumeBar.Value = Math.Max(0, Math.Min(volumeBar.Maximum, Convert.ToInt32(status["volume"], CultureInfo.InvariantCulture)));
             muteButton.Text = (bool)status["muted"] ? "Unmute" : "Mute";
             speedBox.SelectedIndex = speedBox.Items.IndexOf(Convert.ToDouble(status["rate"], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture));
             var qualities = ((IEnumerable)status["qualities"]).Cast<object>().ToArray();
